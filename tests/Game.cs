@@ -121,6 +121,14 @@ public abstract class Game : IDisposable
         Run(Frame);
     }
 
+    // Waits for a round in which the fish goes to a side, winning middle rounds on the way.
+    protected int SideRound()
+    {
+        for (WaitForAct(); FightSession.Side == 0; WaitForAct())
+            WinRound();
+        return -FightSession.Side;
+    }
+
     protected string Text(string path)
     {
         Transform t = Hud.instance.transform.Find("ActiveFishing/Panel/" + path);
