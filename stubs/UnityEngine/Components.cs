@@ -7,9 +7,9 @@ namespace UnityEngine
 {
     public enum HideFlags { None = 0, DontUnloadUnusedAsset = 32 }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Normal, Bold }
 
-    public enum HumanBodyBones { Hips, Spine }
+    public enum HumanBodyBones { Spine }
 
     public class Sprite : Object
     {
@@ -26,7 +26,7 @@ namespace UnityEngine
         }
     }
 
-    public class Animator : Behaviour
+    public class Animator : Component
     {
         private readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
         private readonly Dictionary<int, bool> m_bools = new Dictionary<int, bool>();
@@ -62,7 +62,7 @@ namespace UnityEngine
         }
     }
 
-    public class AudioSource : Behaviour
+    public class AudioSource : Component
     {
         // What PlayOneShot was given, oldest first.
         public readonly List<(AudioClip clip, float volume)> Played = new List<(AudioClip, float)>();

@@ -112,12 +112,8 @@ namespace UnityEngine
         internal virtual void Remove() => gameObject.m_components.Remove(this);
     }
 
-    public class Behaviour : Component
-    {
-    }
-
     // Awake, Update, FixedUpdate, LateUpdate and OnDestroy are found by name, private ones too.
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         private static readonly Dictionary<(Type, string), MethodInfo> s_messages = new Dictionary<(Type, string), MethodInfo>();
         private bool m_awake;
