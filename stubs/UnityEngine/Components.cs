@@ -48,12 +48,8 @@ namespace UnityEngine
     {
         private float[] m_data;
 
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
-
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-            => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, m_data = new float[lengthSamples * channels] };
+            => new AudioClip { name = name, m_data = new float[lengthSamples * channels] };
 
         public bool SetData(float[] data, int offsetSamples)
         {
