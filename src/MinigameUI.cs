@@ -75,16 +75,20 @@ namespace Active_Fishing
             // A pause keeps the panel as it stood.
             if (state == FishState.Idle || state == FishState.Paused)
                 return;
+            bool timing = state == FishState.Intro || state == FishState.Active;
             bool fight = state == FishState.Mash || state == FishState.Fight || state == FishState.Finish;
-            _bar.gameObject.SetActive(state == FishState.Intro || state == FishState.Active);
+            _bar.gameObject.SetActive(timing);
             _result.gameObject.SetActive(state == FishState.Result);
             _hp.Show(fight);
             Fight.Show(fight, state);
-            _zone.anchorMin = new Vector2(FishingSession.ZoneX, 0f);
-            _zone.anchorMax = new Vector2(FishingSession.ZoneX + FishingSession.ZoneW, 1f);
-            _bobber.anchorMin = _bobber.anchorMax = new Vector2(FishingSession.BobberX, 0.5f);
-            _gauge.text = string.Format(L.Get("gauge"), Mathf.RoundToInt(FishingSession.Gauge), FishingSession.Misses, Plugin.MaxMisses.Value);
-            if (fight)
+            if (timing)
+            {
+                _zone.anchorMin = new Vector2(FishingSession.ZoneX, 0f);
+                _zone.anchorMax = new Vector2(FishingSession.ZoneX + FishingSession.ZoneW, 1f);
+                _bobber.anchorMin = _bobber.anchorMax = new Vector2(FishingSession.BobberX, 0.5f);
+                _gauge.text = string.Format(L.Get("gauge"), Mathf.RoundToInt(FishingSession.Gauge), FishingSession.Misses, Plugin.MaxMisses.Value);
+            }
+            else if (fight)
             {
                 _hp.Draw(dt);
                 Fight.Draw(state, dt);
