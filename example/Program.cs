@@ -20,6 +20,8 @@ static class Program
     static void Main()
     {
         GameHost.StartWorld();
+        Localization.instance.AddWord("English", "item_stone", "Stone");
+        Localization.instance.AddWord("Korean", "item_stone", "돌");
         var loader = new GameObject("BepInEx_Manager");
         loader.AddComponent<Plugin>();
         _player = GameHost.SpawnPlayer();
@@ -108,12 +110,12 @@ static class Program
         _attack = _block = false;
     }
 
-    // What part of its bar a fill covers: its anchors' span, times its scale.
+    // What part of its bar a fill covers: its anchors' span (a fixed-size fill counts whole), times its scale.
     static string Fill(Transform panel, string label, string path)
     {
         var rect = (RectTransform)panel.Find(path);
         return rect && rect.gameObject.activeInHierarchy
-            ? FormattableString.Invariant($" {label} {(rect.anchorMax.x - rect.anchorMin.x) * rect.localScale.x:0.00}") : "";
+            ? FormattableString.Invariant($" {label} {(rect.anchorMax.x == rect.anchorMin.x ? 1f : rect.anchorMax.x - rect.anchorMin.x) * rect.localScale.x:0.00}") : "";
     }
 
     static float Yaw(Quaternion q) => Mathf.Repeat(q.eulerAngles.y + 180f, 360f) - 180f;
