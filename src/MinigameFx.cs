@@ -44,6 +44,7 @@ class MinigameFx
     readonly System.Collections.Generic.List<Image> _all = new();
     int _pullDir;
     bool _arrived;
+    readonly Vector2 _barHome;                 // 당김 흔들림이 돌아올 바의 제자리
 
     internal MinigameFx(Transform root, float alphaScale)
     {
@@ -51,6 +52,7 @@ class MinigameFx
         _scale = alphaScale;
         _panel = (RectTransform)root;
         _bar = Rect("Bar");
+        _barHome = _bar.anchoredPosition;
         _bobber = Rect("Bar/Track/Bobber");
         _bracketL = Rect("Bar/Track/Zone/BracketL");
         _bracketR = Rect("Bar/Track/Zone/BracketR");
@@ -87,6 +89,7 @@ class MinigameFx
         _bobber.localScale = _bracketL.localScale = _bracketR.localScale = _resultText.localScale = Vector3.one;
         _bobber.localEulerAngles = Vector3.zero;
         _bracketL.anchoredPosition = _bracketR.anchoredPosition = Vector2.zero;
+        _bar.anchoredPosition = _barHome;
     }
 
     internal void Draw(FishState state, bool caught, float dt)

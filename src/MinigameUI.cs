@@ -18,7 +18,6 @@ namespace Active_Fishing
         private RectTransform _bar;
         private RectTransform _zone;
         private RectTransform _bobber;
-        private Vector2 _barHome;
         private Text _name;
         private Text _hint;
         private Text _gauge;
@@ -44,7 +43,6 @@ namespace Active_Fishing
             _panel = Node("Panel", transform, Middle, Middle, Middle, new Vector2(0f, -160f), new Vector2(760f, 300f));
             _name = Label("NameText", _panel, Top, new Vector2(0f, -20f), 24);
             _bar = Node("Bar", _panel, Top, Top, Middle, new Vector2(0f, -80f), new Vector2(672f, 56f));
-            _barHome = _bar.anchoredPosition;
             Paint(_bar, new Color(0f, 0f, 0f, 0.6f));
             RectTransform track = Stretch("Track", _bar, new Vector2(16f, 8f));
             _zone = Stretch("Zone", track, Vector2.zero);
@@ -95,8 +93,6 @@ namespace Active_Fishing
             }
             _flashTime -= dt;
             _flash.gameObject.SetActive(_flashTime > 0f);
-            // The effects' pull moves the bar from where it stands, so it starts each frame at rest.
-            _bar.anchoredPosition = _barHome;
             _fx.Draw(state, _caught, dt);
         }
 
