@@ -72,7 +72,6 @@ namespace Active_Fishing {
         private int _shownTenths;
         private string _mashKey;
         private string _promptKey;
-        [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
         private struct Anchors {
             public UnityEngine.Vector2 top;
             public UnityEngine.Vector2 center;
@@ -91,14 +90,14 @@ namespace Active_Fishing {
             if (problem is not null) {
                 if (!_warned) {
                     _warned = true;
-                    Plugin.Log.LogWarning((object)("[ActiveFishing] fight UI missing or invalid (" + problem + "), using fallback"));
+                    Plugin.Log.LogWarning("[ActiveFishing] fight UI missing or invalid (" + problem + "), using fallback");
                 }
                 if (fight) {
                     // Destroy only takes effect at the end of the frame, so the invalid group is
                     // unparented first. That leaves the fallback as the only "Fight" child of the
                     // panel.
                     fight.SetParent(null, false);
-                    UnityEngine.Object.Destroy((UnityEngine.Object)(fight.gameObject));
+                    UnityEngine.Object.Destroy(fight.gameObject);
                 }
                 fight = Fallback(panel);
                 _isFallback = true;

@@ -104,7 +104,7 @@ internal static class FishingPatches
             attack = attackHold = secondaryAttack = secondaryAttackHold = block = blockHold = false;
             // The input flags don't change a block state already set on the character, so
             // m_blocking is cleared directly.
-            Vanilla.Blocking((Character)__instance) = false;
+            Vanilla.Blocking(__instance) = false;
         }
         catch (Exception ex) { FishingSession.Fail(ex, null); }
     }
