@@ -98,16 +98,16 @@ namespace Active_Fishing
         {
             if (!_active) Attach(FishingSession.Owner);
             if (_waitRelease && !FightSession.AttackHeld() && !FightSession.BlockHeld()) _waitRelease = false;
-            bool strike = false;
+            bool stance = false;
             int side = 0;
             if (_holdTime > 0F)
             {
                 _holdTime -= dt;
-                strike = true;
+                stance = true;
                 side = _holdSide;
             }
-            else if (state == FishState.Finish) strike = true;
-            else if (state == FishState.Fight) strike = ReadPull(dt, out side);
+            else if (state == FishState.Finish) stance = true;
+            else if (state == FishState.Fight) stance = ReadPull(dt, out side);
 
             // A step starts only on a change to a nonzero side; going back to 0 lets it run out.
             if (side != _side && side != 0) _stepTime = StepTime;
@@ -115,7 +115,7 @@ namespace Active_Fishing
             _side = side;
             // Moves one unit per BlendTime, so a swing from -1 to 1 takes 0.3 s.
             _blend = Mathf.MoveTowards(_blend, side, dt / BlendTime);
-            if (_anim) _anim.SetBool(Blocking, strike);
+            if (_anim) _anim.SetBool(Blocking, stance);
         }
 
         static void Attach(Player owner)

@@ -15,7 +15,7 @@ namespace Active_Fishing {
         private const float ShakeTime = 0.25f;
         private const float Quick = 0.2f;
         private const float Splash = 0.4f;
-        private const float MashRepeat = 1.4000001f;
+        private const float MashHintTime = 1.4000001f;
         private const float FlowArc = UnityEngine.Mathf.PI;
         /// <summary>
         /// Static, so the fallback warning is logged once per process, not once per panel.
@@ -315,7 +315,7 @@ namespace Active_Fishing {
         }
         private void Mash() {
             // The hint key is shown while Timer is below 1.4, and the plain mash key after that.
-            string key = FightSession.Timer < MashRepeat ? "mash_hint" : "mash";
+            string key = FightSession.Timer < MashHintTime ? "mash_hint" : "mash";
             SetText(_mashText, ref _mashKey, key);
             // Mash is on a 0-100 scale.
             SetFill(_mashFill, FightSession.Mash / 100f);
@@ -329,19 +329,19 @@ namespace Active_Fishing {
             // hold ring and the right button. Nonzero means a drag round, with the left button and
             // the arrow on that side.
             int dir = -FightSession.Side;
-            bool left = live && dir == 0;
-            bool reel = live && dir != 0;
+            bool reel = live && dir == 0;
+            bool drag = live && dir != 0;
             float progress = FightSession.Progress;
             _prompt.transform.localScale = UnityEngine.Vector3.one * (1f + 0.15f * _pop / PopTime);
             float pulse = 0.6f + 0.4f * UnityEngine.Mathf.Sin(_time * 10f);
             Alpha(_mouse, live ? 1f : 0f);
-            Alpha(_mouseL, reel ? pulse : 0f);
-            Alpha(_mouseR, left ? pulse : 0f);
-            Arrow(_arrowL, _arrowLBg, _flowsL, reel && dir < 0, -1, progress);
-            Arrow(_arrowR, _arrowRBg, _flowsR, reel && dir > 0, 1, progress);
-            Alpha(_holdBg, left ? 0.35f : 0f);
-            Alpha(_holdRing, left ? 1f : 0f);
-            SetFill(_holdRing, left ? progress : 0f);
+            Alpha(_mouseL, drag ? pulse : 0f);
+            Alpha(_mouseR, reel ? pulse : 0f);
+            Arrow(_arrowL, _arrowLBg, _flowsL, drag && dir < 0, -1, progress);
+            Arrow(_arrowR, _arrowRBg, _flowsR, drag && dir > 0, 1, progress);
+            Alpha(_holdBg, reel ? 0.35f : 0f);
+            Alpha(_holdRing, reel ? 1f : 0f);
+            SetFill(_holdRing, reel ? progress : 0f);
             // The bar drains from full to empty across the round's window.
             float time = live ? UnityEngine.Mathf.Clamp01(1f - FightSession.Timer / FightSession.Window) : 0f;
             SetFill(_timeBar, time);

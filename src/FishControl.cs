@@ -102,14 +102,14 @@ namespace Active_Fishing {
         }
         private static bool OwnsFish() => _view && _view.IsValid() && _view.IsOwner();
         private static void Aim(Fish fish, float angle) {
-            float head = FightSession.LineTarget;
+            float distance = FightSession.LineTarget;
             // Under 2 m of line the fish is aimed straight along the axis.
-            if (head < 2f) angle = 0f;
+            if (distance < 2f) angle = 0f;
             UnityEngine.Vector3 pivot = FishingSession.Owner.transform.position;
             // Tries the full angle, then 60%, 30% and 0 until the point has water deep enough; 35
             // degrees tries 35, 21, 10.5 and 0. A zero angle gets one try.
             foreach (float step in AngleSteps) {
-                UnityEngine.Vector3 target = pivot + UnityEngine.Quaternion.Euler(0f, angle * step, 0f) * _axis * head;
+                UnityEngine.Vector3 target = pivot + UnityEngine.Quaternion.Euler(0f, angle * step, 0f) * _axis * distance;
                 if (Swimmable(fish, ref target)) {
                     Steer(fish, target);
                     return;

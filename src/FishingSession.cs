@@ -25,7 +25,7 @@ namespace Active_Fishing
         internal const float PullWarnTime = 0.25f;           // fish picks a direction: zone index flickers
         internal const float PullMoveTime = 0.35f;           // then the zone slides over 0.35 s
         private const float JumpMoveTime = 0.18f;            // hit: short slide to the new position
-        private const float ArrowTailTime = 0.2f;            // slack the line may keep beyond the float distance
+        private const float LineSlack = 0.2f;            // slack the line may keep beyond the float distance
         private const int DefaultTier = 4;
         /// <summary>
         /// Indexed by tier - 1, so tiers must stay within 1..7.
@@ -237,26 +237,26 @@ namespace Active_Fishing
 
             string key = Utils.GetPrefabName(fish.gameObject);
             int tier = GetTier(key);
-            // Example: tier 4 and quality 3 give tier01 = 0.5 and quality01 = 0.5, so chosen = 0.5
+            // Example: tier 4 and quality 3 give tier01 = 0.5 and quality01 = 0.5, so difficulty = 0.5
             // at scale 1.
             float tier01 = (tier - 1) / 6f;                         // 1 common .. 7 mythical
             float quality01 = (_quality - 1) / 4f;
             // Zone difficulty weighs tier most and pull difficulty weighs quality most. Clamp01
             // makes any scale above the top saturate.
-            float chosen = Mathf.Clamp01((0.7f * tier01 + 0.3f * quality01) * Plugin.DifficultyScale.Value);
+            float difficulty = Mathf.Clamp01((0.7f * tier01 + 0.3f * quality01) * Plugin.DifficultyScale.Value);
             float pull = Mathf.Clamp01((0.4f * tier01 + 0.6f * quality01) * Plugin.DifficultyScale.Value);
 
             _tier01 = tier01;
             _quality01 = quality01;
-            _widthStart = Mathf.Lerp(0.28f, 0.17f, chosen);
-            _widthEnd = Mathf.Lerp(0.16f, 0.09f, chosen);
-            _speedMin = Mathf.Lerp(0.7f, 0.9f, chosen);
-            _speedMax = Mathf.Lerp(1.15f, 1.35f, chosen);
+            _widthStart = Mathf.Lerp(0.28f, 0.17f, difficulty);
+            _widthEnd = Mathf.Lerp(0.16f, 0.09f, difficulty);
+            _speedMin = Mathf.Lerp(0.7f, 0.9f, difficulty);
+            _speedMax = Mathf.Lerp(1.15f, 1.35f, difficulty);
             // Example: tier 4 (300) with 3 stars gives 300 * 1.3 = 390 HP.
             _maxHp = Mathf.RoundToInt(TierHp[tier - 1] * (1f + HpPerStar * (_quality - 1)));
-            _period = Mathf.Lerp(2.3f, 1.3f, chosen);             // triangle period 2.3 .. 1.3 s
+            _period = Mathf.Lerp(2.3f, 1.3f, difficulty);             // triangle period 2.3 .. 1.3 s
             // With no misses, 25 per hit fills the gauge in 4 hits and 12.5 in 8.
-            _hitGain = Mathf.Lerp(25f, 12.5f, chosen);
+            _hitGain = Mathf.Lerp(25f, 12.5f, difficulty);
             _pullInterval = Mathf.Lerp(4.5f, 1.8f, pull);
             _pullStep = Mathf.Lerp(0.12f, PullWarnTime, pull);
 
@@ -290,7 +290,7 @@ namespace Active_Fishing
 
             State = FishState.Intro;
             FishingAudio.Play("hooked", 0f);
-            Plugin.Log.LogInfo(string.Format(CultureInfo.InvariantCulture, "[ActiveFishing] start {0} Q{1} T{2} d={3:0.00} hp={4}", key, _quality, tier, chosen, _maxHp));
+            Plugin.Log.LogInfo(string.Format(CultureInfo.InvariantCulture, "[ActiveFishing] start {0} Q{1} T{2} d={3:0.00} hp={4}", key, _quality, tier, difficulty, _maxHp));
         }
 
         internal static void Update(float dt)
@@ -544,7 +544,7 @@ namespace Active_Fishing
                 float dist = Vector3.Distance(_rodTop.position, _float.transform.position);
                 // The ref writes straight into the float's line length.
                 ref float length = ref Vanilla.LineLength(_float);
-                if (length > minLine && length > dist - ArrowTailTime)
+                if (length > minLine && length > dist - LineSlack)
                     length = Mathf.Max(minLine, length - PullSpeed(skill) * dt);
             }
         }
@@ -600,13 +600,13 @@ namespace Active_Fishing
             int count = Mathf.FloorToInt(2f * _startLine / PullSpeed(_owner.GetSkillFactor(Skills.SkillType.Fishing)));
             if (room && count > _xpGiven)                             // tops up to what a vanilla catch would give
                 _owner.RaiseSkill(Skills.SkillType.Fishing, count - _xpGiven);
-            string prefab = _fish.GetHoverName();
-            string fishName = L.GameName(prefab);
+            string token = _fish.GetHoverName();
+            string fishName = L.GameName(token);
             string caught = FishingFloat.Catch(_fish, _owner);    // vanilla message
             // The catch message has already been read into caught before the centre message is
             // cleared.
             ClearVanillaMessage();
-            ShowExtraDrops(caught, prefab);
+            ShowExtraDrops(caught, token);
             // The catch is detached before the float's view is destroyed.
             Vanilla.SetCatch(_float, null);
             _fish.OnHooked(null);

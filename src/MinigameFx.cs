@@ -175,7 +175,7 @@ class MinigameFx
     void Pull(float dt)
     {
         int dir = FishingSession.PullDir;
-        float inward = FishingSession.PullIn;
+        float pullIn = FishingSession.PullIn;
         float pullTime = FishingSession.PullTime, zoneX = FishingSession.ZoneX, zoneW = FishingSession.ZoneW;
         // Keeps the last nonzero direction, so the settle after the pull still knows which bracket
         // leads.
@@ -189,13 +189,13 @@ class MinigameFx
         // otherwise.
         float lead = _pullDir > 0 ? zoneX + zoneW : zoneX;
 
-        if (dir != 0 && inward > 0f)
+        if (dir != 0 && pullIn > 0f)
         {
-            // Maps inward 0.25→0 onto p 0→1. Chevrons reach full fade once inward drops below 0.15
+            // Maps pullIn 0.25→0 onto p 0→1. Chevrons reach full fade once pullIn drops below 0.15
             // (p = 0.4).
-            float p = Mathf.Clamp01(1f - inward / 0.25f);
+            float p = Mathf.Clamp01(1f - pullIn / 0.25f);
             Chevrons(dir, lead, p / 0.4f);
-            // Peaks at inward 0.125: brackets shift 3 px against the pull and grow 8% taller.
+            // Peaks at pullIn 0.125: brackets shift 3 px against the pull and grow 8% taller.
             float pop = Mathf.Sin(Mathf.PI * p);
             _bracketL.anchoredPosition = _bracketR.anchoredPosition = new Vector2(-dir * 3f * pop, 0f);
             _bracketL.localScale = _bracketR.localScale = new Vector3(1f, 1f + 0.08f * pop, 1f);
