@@ -9,10 +9,6 @@ namespace Active_Fishing
     // 이기면 물고기가 가까워지고, 지면 긴장도가 오르며, 긴장도가 가득 차면 줄이 끊긴다.
     internal static class FightSession
     {
-        /// <summary>
-        /// Also the fraction of the start line kept at the end (capped at 2.5) and the stamina
-        /// drained per non-final win, so changing it changes all three.
-        /// </summary>
         internal const float MashIntro = 0.6F;
         const float MoveTime = 1.2F;
         const float FinishReel = 0.4F;
@@ -21,8 +17,7 @@ namespace Active_Fishing
         internal const float StickThreshold = 0.5F;
         const float TensionWarn = 70F;
         /// <summary>
-        /// Also sets how far HpRatio drops over the mash (down to 0.7) and the stamina drained per
-        /// miss.
+        /// How far HpRatio drops over the mash, down to 0.7.
         /// </summary>
         const float MashDamage = 0.3F;
 
@@ -155,7 +150,7 @@ namespace Active_Fishing
         /// <summary>
         /// Start 3 gives 1.8, and start 10 gives 2.5.
         /// </summary>
-        static float EndLine(float start) { return Mathf.Min(2.5F, start * MashIntro); }
+        static float EndLine(float start) { return Mathf.Min(2.5F, start * 0.6F); }
 
         static void StartMove(bool first, MinigameUI ui)
         {
@@ -301,7 +296,7 @@ namespace Active_Fishing
             bool next = Done < Rounds;
             if (next)
             {
-                FishingSession.DrainStamina(MashIntro);
+                FishingSession.DrainStamina(0.6F);
                 FightPose.Hold(-Side, 0.35F, true);
             }
             FishingAudio.Play(Side == 0 ? "reel" : "drag");
@@ -324,7 +319,7 @@ namespace Active_Fishing
             // At 30 per miss, the fourth miss breaks the line (30, 60, 90, 100); at 45, the third
             // one does.
             Tension = Mathf.Min(100F, Tension + _tensionAdd);
-            FishingSession.DrainStamina(MashDamage);
+            FishingSession.DrainStamina(0.3F);
             ui.RoundResult(false, key);
             if (Tension >= 100F)
             {

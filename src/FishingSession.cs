@@ -258,7 +258,7 @@ namespace Active_Fishing
             // With no misses, 25 per hit fills the gauge in 4 hits and 12.5 in 8.
             _hitGain = Mathf.Lerp(25f, 12.5f, difficulty);
             _pullInterval = Mathf.Lerp(4.5f, 1.8f, pull);
-            _pullStep = Mathf.Lerp(0.12f, PullWarnTime, pull);
+            _pullStep = Mathf.Lerp(0.12f, 0.25f, pull);
 
             Gauge = 0f;
             Misses = 0;
