@@ -15,7 +15,7 @@ namespace Active_Fishing
         const float DragTime = 0.15F;
         const float DragPixels = 40F;
         internal const float StickThreshold = 0.5F;
-        const float TensionWarn = 70F;
+        internal const float TensionWarn = 70F;
         /// <summary>
         /// How far HpRatio drops over the mash, down to 0.7.
         /// </summary>

@@ -381,7 +381,7 @@ namespace Active_Fishing {
             // The danger overlay has the same fill but is only visible, pulsing, from tension 70
             // up.
             SetFill(_danger, _tension);
-            Alpha(_danger, FightSession.Tension >= 70f ? 0.55f + 0.45f * UnityEngine.Mathf.Sin(_time * 12f) : 0f);
+            Alpha(_danger, FightSession.Tension >= FightSession.TensionWarn ? 0.55f + 0.45f * UnityEngine.Mathf.Sin(_time * 12f) : 0f);
             // Horizontal jitter of up to 6 units that shrinks linearly to nothing over ShakeTime.
             _tensionRect.anchoredPosition = _tensionHome + new UnityEngine.Vector2(UnityEngine.Mathf.Sin(_shake * 80f) * 6f * (_shake / ShakeTime), 0f);
         }

@@ -12,7 +12,7 @@ class MinigameFx
     /// 107.5 px.
     /// </summary>
     const float TrackPx = 672f;           // Bar 타원의 지름(672x56)
-    const float PullDuration = 0.35f;     // FishingSession 쪽 펄 지속과 같아야 한다
+    const float PullDuration = FishingSession.PullMoveTime;
     const float ArriveTime = 0.3f;        // 스냅 정착 시간
     static readonly Color DirLeft = new Color(0.30f, 0.92f, 1.00f);   // 시안 = ←
     static readonly Color DirRight = new Color(1.00f, 0.70f, 0.24f);  // 앰버 = →
@@ -193,7 +193,7 @@ class MinigameFx
         {
             // Maps pullIn 0.25→0 onto p 0→1. Chevrons reach full fade once pullIn drops below 0.15
             // (p = 0.4).
-            float p = Mathf.Clamp01(1f - pullIn / 0.25f);
+            float p = Mathf.Clamp01(1f - pullIn / FishingSession.PullWarnTime);
             Chevrons(dir, lead, p / 0.4f);
             // Peaks at pullIn 0.125: brackets shift 3 px against the pull and grow 8% taller.
             float pop = Mathf.Sin(Mathf.PI * p);
