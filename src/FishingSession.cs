@@ -25,7 +25,7 @@ namespace Active_Fishing
         internal const float PullWarnTime = 0.25f;           // fish picks a direction: zone index flickers
         internal const float PullMoveTime = 0.35f;           // then the zone slides over 0.35 s
         private const float JumpMoveTime = 0.18f;            // hit: short slide to the new position
-        private const float LineSlack = 0.2f;            // slack the line may keep beyond the float distance
+        private const float LineSlack = 0.2f;                // slack the line may keep beyond the float distance
         private const int DefaultTier = 4;
         /// <summary>
         /// Indexed by tier - 1, so tiers must stay within 1..7.
@@ -237,8 +237,8 @@ namespace Active_Fishing
 
             string key = Utils.GetPrefabName(fish.gameObject);
             int tier = GetTier(key);
-            // Example: tier 4 and quality 3 give tier01 = 0.5 and quality01 = 0.5, so difficulty = 0.5
-            // at scale 1.
+            // Example: tier 4 and quality 3 give tier01 = 0.5 and quality01 = 0.5, so difficulty =
+            // 0.5 at scale 1.
             float tier01 = (tier - 1) / 6f;                         // 1 common .. 7 mythical
             float quality01 = (_quality - 1) / 4f;
             // Zone difficulty weighs tier most and pull difficulty weighs quality most. Clamp01
@@ -254,7 +254,7 @@ namespace Active_Fishing
             _speedMax = Mathf.Lerp(1.15f, 1.35f, difficulty);
             // Example: tier 4 (300) with 3 stars gives 300 * 1.3 = 390 HP.
             _maxHp = Mathf.RoundToInt(TierHp[tier - 1] * (1f + HpPerStar * (_quality - 1)));
-            _period = Mathf.Lerp(2.3f, 1.3f, difficulty);             // triangle period 2.3 .. 1.3 s
+            _period = Mathf.Lerp(2.3f, 1.3f, difficulty);         // triangle period 2.3 .. 1.3 s
             // With no misses, 25 per hit fills the gauge in 4 hits and 12.5 in 8.
             _hitGain = Mathf.Lerp(25f, 12.5f, difficulty);
             _pullInterval = Mathf.Lerp(4.5f, 1.8f, pull);
